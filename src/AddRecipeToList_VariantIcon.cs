@@ -1,3 +1,4 @@
+using AlnoRa;
 using AlnoRa.Utilities;
 using HarmonyLib;
 using Jewelcrafting;

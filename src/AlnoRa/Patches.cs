@@ -17,6 +17,16 @@ namespace AlnoRa
       MaxCraftAmount.InventoryChanged = true;
     }
   }
+  [HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.SetupRequirement))]
+  internal static class SetupRequirementNoCostReqHandlerPatch
+  {
+    private static void Postfix(Transform elementRoot, Piece.Requirement req)
+    {
+      // Each requirement slot carries the requirement it shows.
+      var handler = elementRoot.GetComponent<NoCostReqHandler>() ?? elementRoot.gameObject.AddComponent<NoCostReqHandler>();
+      handler.m_requirement = req;
+    }
+  }
   public class NoCostReqHandler : MonoBehaviour, IPointerEnterHandler, IEventSystemHandler, IPointerExitHandler,
     IPointerClickHandler
   {

@@ -84,5 +84,15 @@ namespace AlnoRa.Compatibility
             SocketButtonLocation.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, 445f, SocketButtonLocation.rect.height);
             SocketButtonLocation.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, 170f, SocketButtonLocation.rect.width);
         }
+
+        [HarmonyLib.HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.UpdateRecipe))]
+        private static class InventoryGuiUpdateRecipeSocketsPatch
+        {
+            private static void Postfix(InventoryGui __instance)
+            {
+                ChangeSocketLocation(__instance);
+                ChangeSocketButtonLocation(__instance);
+            }
+        }
     }
 }

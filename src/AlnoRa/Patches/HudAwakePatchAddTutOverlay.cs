@@ -22,3 +22,12 @@ internal static class HudAwakePatchAddTutOverlay
         _ = overGui.AddComponent<TutorialOverlay>();
     }
 }
+
+/// <summary>
+/// Opening the crafting panel starts the tutorial until the player has seen it once.
+/// </summary>
+[HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.Show))]
+internal static class InventoryGuiShowStartTutorial
+{
+    internal static void Postfix() => TutorialOverlay.StartCraftingTutorial();
+}

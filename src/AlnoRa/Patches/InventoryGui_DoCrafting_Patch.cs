@@ -1,6 +1,5 @@
 using AlnoRa.Utilities;
 using HarmonyLib;
-using ItemManager;
 using UnityEngine.EventSystems;
 
 namespace AlnoRa.Patches;

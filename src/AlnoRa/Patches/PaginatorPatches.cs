@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AlnoRa.RecipeTracking.Favoriting;
 using TMPro;
-using UnityEngine.SceneManagement;
 using System.Reflection;
 using System.Reflection.Emit;
 using BepInEx.Bootstrap;

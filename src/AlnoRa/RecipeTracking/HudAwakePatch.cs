@@ -17,11 +17,12 @@ internal static class HudAwakePatch
     /// </summary>
     private static void Postfix(Hud __instance)
     {
-        AlnoRaPlugin.RecipeTrackerUIPrefab = Object.Instantiate(AlnoRaPlugin.Asset2.LoadAsset<GameObject>("AAARecipeTrackerUI"));
+        GameObject trackerAsset = AlnoRaPlugin.Asset2.LoadAsset<GameObject>("AAARecipeTrackerUI");
+        if (trackerAsset == null) return;
+        AlnoRaPlugin.RecipeTrackerUIPrefab = Object.Instantiate(trackerAsset);
 
         Object.DontDestroyOnLoad(AlnoRaPlugin.RecipeTrackerUIPrefab);
         AlnoRaPlugin.RecipeTrackerUIPrefab.SetActive(false);
-        if (AlnoRaPlugin.RecipeTrackerUIPrefab == null) return;
         // worldPositionStays false keeps the asset's local layout instead of its world position.
         AlnoRaPlugin.RecipeTrackerUIPrefab.transform.SetParent(__instance.m_rootObject.transform, false);
 

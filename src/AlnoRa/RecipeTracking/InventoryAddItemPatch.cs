@@ -26,6 +26,7 @@ internal static class InventoryAddItemPatch
             "Item name is " + item.m_shared.m_name + ".");
         LoggingExtensions.LogIfBuildDebug(AlnoRaPlugin.AntiArthriticCraftingLogger,
             "Adding " + item.m_shared.m_name + " to tracker");
+        if (RecipeTrackerUI.Instance == null) return;
         // The count comes from the whole inventory after the add, so several stacks of one
         // material are summed.
         foreach (RecipeUI allRecipeUI in RecipeTrackerUI.Instance.RecipeUIs.Where(ui => ui.Recipe.m_resources

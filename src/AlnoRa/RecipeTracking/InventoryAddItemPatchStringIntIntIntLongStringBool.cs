@@ -27,6 +27,7 @@ internal static class InventoryAddItemPatchStringIntIntIntLongStringBool
             "Result name is " + __result.m_shared.m_name);
         // C# lambdas cannot capture a ref parameter, so the result is copied into a local first.
         ItemDrop.ItemData result = __result;
+        if (RecipeTrackerUI.Instance == null) return;
         foreach (RecipeUI allRecipeUI in RecipeTrackerUI.Instance.RecipeUIs.Where(ui => ui.Recipe.m_resources
                      .Any(r => r.m_resItem.m_itemData.m_shared.m_name == result.m_shared.m_name)))
         {

@@ -1,7 +1,6 @@
 using AlnoRa.Handlers;
 using AlnoRa.RecipeTracking.Favoriting;
 using HarmonyLib;
-using ItemDataManager;
 using Jewelcrafting;
 using System;
 using System.Collections.Generic;
