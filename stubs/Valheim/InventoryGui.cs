@@ -60,6 +60,11 @@ public class InventoryGui : MonoBehaviour
         m_crafting.gameObject.SetActive(false);
     }
 
+    public void OnDestroy()
+    {
+        if (instance == this) instance = null;
+    }
+
     public static bool IsVisible() => instance && instance.m_visible;
 
     public void Show(Container container, int activeGroup = 1)

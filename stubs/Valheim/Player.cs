@@ -34,7 +34,11 @@ public class Player : Humanoid
     {
         base.Awake();
         m_localPlayer = this;
+        m_inventory.m_onChanged += OnInventoryChanged;
     }
+
+    // The game's own reactions to inventory changes (equipment, weight) are not part of this stand-in.
+    public void OnInventoryChanged() { }
 
     public override bool IsPlayer() => true;
     public bool NoCostCheat() => m_noPlacementCost;

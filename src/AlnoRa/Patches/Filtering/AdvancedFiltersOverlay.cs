@@ -503,6 +503,13 @@ public static class AdvancedFiltersOverlay
         _sel.Clear();
         _headerLabels.Clear();
     }
+    [HarmonyPatch(typeof(InventoryGui), "OnDestroy")]
+    private static class InventoryGuiOnDestroyPatch
+    {
+        // The next inventory screen builds its own overlay.
+        private static void Postfix() => Reset();
+    }
+
     /// <summary>
     /// Narrows and reorders the crafting list in place of the caller's list. Filters run in a fixed
     /// order; each step starts from the previous result.
