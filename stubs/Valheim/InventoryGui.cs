@@ -113,8 +113,8 @@ public class InventoryGui : MonoBehaviour
             foreach (var item in player.GetInventory().GetAllItems())
             {
                 if (item.m_quality >= item.m_shared.m_maxQuality) continue;
-                Recipe r = ObjectDB.instance.GetRecipe(item);
-                if (r && !recipes.Contains(r)) recipes.Add(r);
+                foreach (Recipe r in ObjectDB.instance.m_recipes)
+                    if (r && r.m_item && r.m_item.m_itemData.m_shared.m_name == item.m_shared.m_name && !recipes.Contains(r)) recipes.Add(r);
             }
         RecipeDataPair prev = m_selectedRecipe;
         UpdateRecipeList(recipes);
@@ -157,7 +157,7 @@ public class InventoryGui : MonoBehaviour
         element.SetActive(true);
         ((RectTransform)element.transform).anchoredPosition = new Vector2(0f, m_availableRecipes.Count * -m_recipeListSpace);
         Image icon = element.transform.Find("icon").GetComponent<Image>();
-        icon.sprite = item != null ? item.GetIcon() : recipe.m_item.m_itemData.GetIcon();
+        icon.sprite = recipe.m_item.m_itemData.GetIcon();
         icon.color = canCraft ? Color.white : new Color(1f, 0f, 1f, 0f);
         TextMeshProUGUI nameText = element.transform.Find("name").GetComponent<TextMeshProUGUI>();
         string label = Localization.instance.Localize(recipe.m_item.m_itemData.m_shared.m_name);
@@ -203,6 +203,7 @@ public class InventoryGui : MonoBehaviour
             m_selectedRecipe = m_availableRecipes[index];
             MarkSelected(m_selectedRecipe, true);
             m_selectedVariant = m_selectedRecipe.ItemData != null ? m_selectedRecipe.ItemData.m_variant : 0;
+            m_recipeName.text = Localization.instance.Localize(m_selectedRecipe.Recipe.m_item.m_itemData.m_shared.m_name);
             if (center && m_recipeListScroll && m_availableRecipes.Count > 1)
                 m_recipeListScroll.value = 1f - (float)index / (m_availableRecipes.Count - 1);
         }
@@ -233,7 +234,6 @@ public class InventoryGui : MonoBehaviour
         Sprite[] icons = shared.m_icons;
         m_recipeIcon.sprite = icons != null && icons.Length > 0 ? icons[Mathf.Clamp(m_selectedVariant, 0, icons.Length - 1)] : null;
         m_recipeIcon.enabled = true;
-        m_recipeName.text = Localization.instance.Localize(shared.m_name);
         m_recipeDecription.text = Localization.instance.Localize(shared.m_description);
         for (int i = 0; i < m_recipeRequirementList.Length; i++)
         {
