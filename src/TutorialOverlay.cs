@@ -569,6 +569,7 @@ public class TutorialOverlay : MonoBehaviour
         {
             // Escape ends the tutorial the same way Skip does.
             EndTutorial(skipped: true);
+            return;
         }
         
         if (currentStep < tutorialSteps.Length)

@@ -13,6 +13,8 @@ internal static class SetRecipe_ApplyVariantFromName
     /// </summary>
     private static void Postfix(InventoryGui __instance, int index, ref bool center)
     {
+        // Scrolls the description back to the top.
+        if (DescriptionExpander.scrollRect) DescriptionExpander.scrollRect.verticalNormalizedPosition = 1.0f;
         if (index < 0 || index >= __instance.m_availableRecipes.Count) return;
 
         var pair = __instance.m_availableRecipes[index];
@@ -34,9 +36,7 @@ internal static class SetRecipe_ApplyVariantFromName
             if (hash >= 0) txt = txt.Substring(0, hash);
             recipeName.text = $"{txt} #{v + 1}";
         }
-        
-        // Scrolls the description back to the top.
-        if (DescriptionExpander.scrollRect) DescriptionExpander.scrollRect.verticalNormalizedPosition = 1.0f;
+
         center = false; // keep list position when switching variants
     }
 }
