@@ -9,6 +9,7 @@ public class MaxCraftAmount : MonoBehaviour
 {
   private const string objectName = "AAAMaxCraftAmountText";
   private Recipe _lastRecipe;
+  private ItemDrop.ItemData _lastItem;
   private TextMeshProUGUI _maxCraftAmountText;
   public static bool InventoryChanged = false;
   
@@ -70,7 +71,8 @@ public class MaxCraftAmount : MonoBehaviour
     Recipe recipe = InventoryGui.instance.m_selectedRecipe.Recipe;
     // The text is rebuilt only when the selected recipe changes or an inventory change was
     // flagged, not every frame.
-    if (_lastRecipe != recipe || InventoryChanged)
+    ItemDrop.ItemData item = InventoryGui.instance.m_selectedRecipe.ItemData;
+    if (_lastRecipe != recipe || _lastItem != item || InventoryChanged)
     {
       if (_maxCraftAmountText != null)
       {
@@ -84,6 +86,7 @@ public class MaxCraftAmount : MonoBehaviour
         }
       }
       _lastRecipe = recipe;
+      _lastItem = item;
       // The flag is static and shared, so it is cleared by whichever instance refreshes first.
       InventoryChanged = false;
     }

@@ -374,6 +374,8 @@ namespace UnityEngine
                 case string or Delegate: return v;
             }
             var t = v.GetType();
+            // The engine does not serialize dictionaries, so a copy starts with an empty one.
+            if (full && v is IDictionary) return Activator.CreateInstance(t);
             if (full && v is Array a)
             {
                 var n = (Array)a.Clone();

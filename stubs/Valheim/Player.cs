@@ -55,7 +55,7 @@ public class Player : Humanoid
         foreach (Recipe r in ObjectDB.instance.m_recipes)
         {
             if (!r || !r.m_enabled || !r.m_item) continue;
-            if (r.m_craftingStation == null || (m_currentStation != null && m_currentStation.m_name == r.m_craftingStation.m_name))
+            if (r.m_craftingStation == null || NoCostCheat() || (m_currentStation != null && m_currentStation.m_name == r.m_craftingStation.m_name))
                 available.Add(r);
         }
     }
