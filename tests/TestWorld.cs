@@ -43,6 +43,7 @@ public sealed class TestWorld
         FilterManager.ActiveMask = ItemTypeMask.All;
         FavoriteManager.favoritesOnly = false;
         RecipeListPerfCache.Invalidate();
+        ((System.Collections.IDictionary)typeof(AssetLoadTracker).GetField("PrefabAssemblies", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null)!).Clear();
         foreach (Type mod in mods) Chainloader.LoadPlugin(mod);
         Chainloader.LoadPlugin<AlnoRaPlugin>();
     }
