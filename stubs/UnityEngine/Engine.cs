@@ -28,7 +28,8 @@ namespace UnityEngine
             foreach (var g in Object.Snapshot().OfType<GameObject>().Where(g => !g._tr._parent).ToList()) Life.Destroy(g);
             foreach (var g in Object.Snapshot().OfType<GameObject>()) Life.Destroy(g);
             Input.Clear();
-            Time.Reset();
+            // Time since start-up keeps running, as it does in the engine; only the scale goes back.
+            Time.timeScale = 1f;
             Screen.width = 1920;
             Screen.height = 1080;
         }
@@ -51,7 +52,6 @@ namespace UnityEngine
             time += deltaTime;
             unscaledTime += dt;
         }
-        internal static void Reset() { time = unscaledTime = deltaTime = unscaledDeltaTime = 0f; timeScale = 1f; frameCount = 0; }
     }
 
     public static class Screen

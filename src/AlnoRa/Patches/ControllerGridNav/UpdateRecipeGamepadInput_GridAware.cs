@@ -131,7 +131,7 @@ namespace AlnoRa.Patches.ControllerGridNav
                         if (newCount == 0) return true;
 
                         // SafeMod keeps the column in [0, columns) even for a negative index.
-                        int myCol = SafeMod(SafeGetSelectedIndex(gui), columns);
+                        int myCol = SafeMod(targetIdx, columns);
 
                         switch (dir)
                         {
