@@ -105,15 +105,9 @@ public static class HaveRequirementItemsTranspiler
 
         private static void AddStepButton(InventoryGui gui, RectTransform craft, string name, string label, float x, int step)
         {
-            GameObject go = Object.Instantiate(gui.m_craftButton.gameObject, craft.parent);
-            go.name = name;
-            Transform hint = go.transform.Find("gamepad_hint");
-            if (hint) Object.Destroy(hint.gameObject);
-            Place((RectTransform)go.transform, craft, x, 24f);
-            go.GetComponentInChildren<TMP_Text>(true).text = label;
-            Button button = go.GetComponent<Button>();
-            button.onClick = new Button.ButtonClickedEvent();
-            button.onClick.AddListener(() => AmountInput.text = Mathf.Max(1, ReadAmount() + step).ToString());
+            Button button = Utilities.Utilities.CloneCraftButton(gui, craft.parent, name, label,
+                () => AmountInput.text = Mathf.Max(1, ReadAmount() + step).ToString());
+            Place((RectTransform)button.transform, craft, x, 24f);
         }
 
         private static void Place(RectTransform rt, RectTransform craft, float centerX, float width)

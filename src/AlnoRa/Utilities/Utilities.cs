@@ -4,6 +4,7 @@ using AlnoRa.Handlers;
 using AlnoRa.Patches;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
@@ -59,12 +60,12 @@ public static class Utilities
         pagination.anchorMax = new Vector2(0.5f, 1f);
         pagination.offsetMin = pagination.offsetMax = Vector2.zero;
 
-        Button previous = CreatePageButton(gui, pagination, "PagePrevious", "<", -1);
+        Button previous = CloneCraftButton(gui, pagination, "PagePrevious", "<", () => FlipPage(-1));
         TextMeshProUGUI pageText = Object.Instantiate(gui.m_recipeName, pagination);
         pageText.name = "PageText";
         pageText.alignment = TextAlignmentOptions.Center;
         pageText.text = Localization.instance.Localize("$aaa_page 1/1");
-        Button next = CreatePageButton(gui, pagination, "PageNext", ">", 1);
+        Button next = CloneCraftButton(gui, pagination, "PageNext", ">", () => FlipPage(1));
 
         RectTransform search = new GameObject("SearchField", typeof(RectTransform), typeof(Image), typeof(TMP_InputField)).transform.AsRect();
         search.SetParent(root, false);
@@ -91,7 +92,10 @@ public static class Utilities
         PaginatorPatches.CraftingWindowInputField = input;
     }
 
-    private static Button CreatePageButton(InventoryGui gui, Transform parent, string name, string label, int step)
+    /// <summary>
+    /// A copy of the game's craft button with its own label and click, without the gamepad hint.
+    /// </summary>
+    internal static Button CloneCraftButton(InventoryGui gui, Transform parent, string name, string label, UnityAction onClick)
     {
         GameObject go = Object.Instantiate(gui.m_craftButton.gameObject, parent);
         go.name = name;
@@ -101,7 +105,7 @@ public static class Utilities
         Button button = go.GetComponent<Button>();
         // A fresh event, so nothing the craft button does on click comes along.
         button.onClick = new Button.ButtonClickedEvent();
-        button.onClick.AddListener(() => FlipPage(step));
+        button.onClick.AddListener(onClick);
         return button;
     }
 
