@@ -127,6 +127,8 @@ public class FilterTests
         Assert.Equal(heads[0].GetSiblingIndex() + 1, Dropdown(0).GetSiblingIndex());
         Click(heads[3]);
         Assert.Equal("$item_armor_Dropdown", OpenDropdowns());
+        Assert.Equal("High to low", Dropdown(3).Find("Row_$aaa_button_sort_highlow").GetComponentInChildren<TMP_Text>().text);
+        Assert.Equal("Reset,Confirm", string.Join(",", overlay.Find("Viewport/TopBar").Cast<Transform>().Take(2).Select(t => t.GetComponentInChildren<TMP_Text>().text)));
 
         Pick(0, "Helmet");
         Assert.Equal("", OpenDropdowns());

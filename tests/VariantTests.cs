@@ -62,7 +62,7 @@ public class VariantTests
         var gui = Capes().Open(("Wood", 10));
         GameObject row = Row("Recipe_Cape_var2").InterfaceElement;
         Assert.Equal("Cape_icon2", Icon(row));
-        Assert.EndsWith("#2</color></size>", Name(row));
+        Assert.EndsWith("#3</color></size>", Name(row));
         row.GetComponent<Button>().onClick.Invoke();
         Engine.Frame();
         Assert.Equal(2, gui.m_selectedVariant);

@@ -527,7 +527,7 @@ public static class PaginatorPatches
                     Utilities.Utilities.TryGetVariantFromRecipeName(__instance.m_availableRecipes[i].Recipe.name, out int variant);
                     // Only positive variant numbers are appended to the label.
                     if (variant > 0)
-                        craftLabel += $" <size=80%><color=#BBBBBB>#{variant}</color></size>";
+                        craftLabel += $" <size=80%><color=#BBBBBB>#{variant + 1}</color></size>";
 
                     // важно: не переименовывать assets; только вид
                     comp.m_text = __instance.m_availableRecipes[i].ItemData?.GetTooltip();
@@ -702,7 +702,7 @@ public static class PaginatorPatches
 
                 string label = Localization.instance.Localize(pair.Recipe.m_item.m_itemData.m_shared.m_name);
                 if (Utilities.Utilities.TryGetVariantFromRecipeName(pair.Recipe.name, out var variant) && variant > 0)
-                    label += $" <size=75%><color=#BBBBBB>#{variant}</color></size>";
+                    label += $" <size=75%><color=#BBBBBB>#{variant + 1}</color></size>";
 
                 var nameTr = rt.Find("name");
                 if (nameTr)

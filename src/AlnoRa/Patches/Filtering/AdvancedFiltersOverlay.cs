@@ -215,7 +215,7 @@ public static class AdvancedFiltersOverlay
         t.alignment = TextAlignmentOptions.MidlineLeft;
         t.margin = new Vector4(12f, 4f, 12f, 4f);
         t.overflowMode = TextOverflowModes.Overflow;
-        t.text = label;
+        t.text = Localization.instance.Localize(label);
         t.fontStyle = big ? FontStyles.Bold : FontStyles.Normal;
         RectTransform trt = (RectTransform)t.transform;
         trt.anchorMin = Vector2.zero;
@@ -284,7 +284,7 @@ public static class AdvancedFiltersOverlay
         tmp.fontSizeMax = 22f;
         tmp.overflowMode = TextOverflowModes.Ellipsis;
         tmp.alignment = TextAlignmentOptions.Midline;
-        tmp.text = text;
+        tmp.text = Localization.instance.Localize(text);
 
         Button b = go.GetComponent<Button>();
         b.onClick.RemoveAllListeners();
