@@ -80,7 +80,7 @@ public class TutorialOverlay : MonoBehaviour
         {
             title = "$aaa_multicrafting_title",
             description = "$aaa_multicrafting_message",
-            targetType = TutorialTargetType.CraftAmountInput
+            targetType = TutorialTargetType.MaxAmountText
         },
     };
     private int currentStep = 0;
@@ -461,7 +461,7 @@ public class TutorialOverlay : MonoBehaviour
                 // the icon up by path.
                 target =  InventoryGui.instance 
                     ? InventoryGui.instance.m_recipeIcon.transform as RectTransform
-                    : UiFinder.TryMany("_GameMain/LoadingGUI/PixelFix/IngameGui/Inventory_screen/root/Crafting/Decription/_GameMain/LoadingGUI/PixelFix/IngameGui/Inventory_screen/root/Crafting/Decription/Icon");
+                    : UiFinder.TryMany("_GameMain/LoadingGUI/PixelFix/IngameGui/Inventory_screen/root/Crafting/Decription/Icon");
                 break;
 
             case TutorialTargetType.AdvFilters:

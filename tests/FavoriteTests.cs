@@ -12,6 +12,7 @@ namespace AlnoRa.Tests;
 public class FavoriteTests
 {
     private static Transform Star(int row) => InventoryGui.instance.m_availableRecipes[row].InterfaceElement.transform.Find("icon/FavoriteButton");
+    private static bool StarShown(int row) => Star(row).gameObject.activeInHierarchy && Star(row).GetComponent<Image>().enabled;
     private static Color StarColor(int row) => Star(row).GetComponent<Image>().color;
     private static string Rows() => string.Join(",", TestWorld.RowNames());
     private static string Page() => TestWorld.Text("Pagination_Horizontal/Pagination/PageText");
@@ -95,19 +96,25 @@ public class FavoriteTests
         TestWorld world = TestWorld.Simple(3);
         world.Items["Item02"].GetComponent<ItemDrop>().m_itemData.m_shared.m_maxQuality = 2;
         InventoryGui gui = world.Open(("Item02", 1));
-        Assert.True(Star(0).gameObject.activeSelf);
+        Assert.True(StarShown(0));
+        AlnoRaPlugin.FavoritingSystem.Value = AlnoRaPlugin.Toggle.Off;
+        Engine.Frame();
+        Assert.False(StarShown(0));
+        AlnoRaPlugin.FavoritingSystem.Value = AlnoRaPlugin.Toggle.On;
+        Engine.Frame();
+        Assert.True(StarShown(0));
         gui.m_tabUpgrade.onClick.Invoke();
         Engine.Frame();
         Assert.Equal("item02", Rows());
-        Assert.False(Star(0).gameObject.activeSelf);
+        Assert.False(StarShown(0));
         gui.m_tabCraft.onClick.Invoke();
         Engine.Frame();
-        Assert.True(Star(0).gameObject.activeSelf);
+        Assert.True(StarShown(0));
 
         File.WriteAllText(TestWorld.ConfigFile, File.ReadAllText(TestWorld.ConfigFile).Replace("FavoritingSystem = On", "FavoritingSystem = Off"));
         TestWorld.Load(keepFiles: true);
         TestWorld.Simple(3).Open();
-        Assert.All(Enumerable.Range(0, 3), i => Assert.False(Star(i).gameObject.activeSelf));
+        Assert.All(Enumerable.Range(0, 3), i => Assert.False(StarShown(i)));
         Star(0).GetComponent<Button>().onClick.Invoke();
         Assert.False(FavoriteManager.IsFavorite(InventoryGui.instance.m_availableRecipes[0].Recipe));
     }

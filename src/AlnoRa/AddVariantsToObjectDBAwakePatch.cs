@@ -34,8 +34,8 @@ internal static class AddVariantsToObjectDBAwakePatch
             if (variantCount <= 1) continue;
             if (!recipes.Any(r => r && r.m_item == drop && r.m_resources is { Length: > 0 })) continue;
 
-            // The item's first recipe is the template for every clone.
-            var src = recipes.FirstOrDefault(r => r && r.m_item == drop);
+            // The item's first recipe with ingredients is the template for every clone.
+            var src = recipes.FirstOrDefault(r => r && r.m_item == drop && r.m_resources is { Length: > 0 });
             if (!src || !src.m_item || !src.m_item.m_itemData.GetIcon() ||
                 src.m_item.m_itemData == null ||
                 src.m_item.m_itemData.m_shared == null) continue;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace AlnoRa;
 
@@ -9,13 +10,20 @@ public class FavoriteStarHider : MonoBehaviour
 		if (InventoryGui.instance == null)
 			return;
 
-		// Hidden outside the crafting tab and whenever favouriting is switched off.
+		// Hidden outside the crafting tab and whenever favouriting is switched off. Only the
+		// graphics are switched off, so this Update keeps running and can show the star again.
 		if (!InventoryGui.instance.InCraftTab() || AlnoRaPlugin.FavoritingSystem.IsOff())
 		{
-			gameObject.SetActive(false);
+			SetShown(false);
 			return;
 		}
 
-		gameObject.SetActive(true);
+		SetShown(true);
+	}
+
+	private void SetShown(bool shown)
+	{
+		foreach (Graphic graphic in GetComponentsInChildren<Graphic>(true))
+			graphic.enabled = shown;
 	}
 }
