@@ -45,7 +45,7 @@ public class TrackerTests
         ui.recipeRequirementStubText = ui.recipeRequirementStub.AddComponent<TextMeshProUGUI>();
         tracker.recipeTemplate = ui;
         tracker.recipeContainer = list;
-        AlnoRaPlugin.Asset2 = AssetBundle.Create("aaatracker", root);
+        AlnoRaPlugin.TrackerAsset = AssetBundle.Create("aaatracker", root);
         root.SetActive(true);
         TestWorld world = new();
         world.Recipe("Club", ItemType.OneHandedWeapon, ("Wood", 5), ("Stone", 2));

@@ -31,8 +31,8 @@ public class AlnoRaPlugin : BaseUnityPlugin
     public static readonly ManualLogSource AntiArthriticCraftingLogger = BepInEx.Logging.Logger.CreateLogSource(ModName);
     public static readonly Harmony harmony = new(ModGUID);
 
-    public static AssetBundle Asset = null!;
-    public static AssetBundle Asset2 = null!;
+    public static AssetBundle CraftingAsset = null!;
+    public static AssetBundle TrackerAsset = null!;
     public static GameObject RecipeTrackerUIPrefab = null!;
     public static Shader overlayShader = null!;
 
@@ -99,9 +99,9 @@ public class AlnoRaPlugin : BaseUnityPlugin
         RecipeIncompleteLeftColor = Config.Bind("3 - Recipe Tracker", "CountColorIncompleteHave", Color.red, "Colour of what you have when it is too few.");
         RecipeIncompleteRightColor = Config.Bind("3 - Recipe Tracker", "CountColorIncompleteNeed", Color.white, "Colour of what is needed when you have too few.");
 
-        Asset = LoadAssetBundle("aaacrafting");
-        Asset2 = LoadAssetBundle("aaatracker");
-        overlayShader = Asset.LoadAsset<Shader>("TutorialOverlay");
+        CraftingAsset = LoadAssetBundle("aaacrafting");
+        TrackerAsset = LoadAssetBundle("aaatracker");
+        overlayShader = CraftingAsset.LoadAsset<Shader>("TutorialOverlay");
         AddEnglishTexts();
         FavoriteManager.Load();
 

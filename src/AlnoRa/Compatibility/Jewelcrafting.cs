@@ -53,20 +53,20 @@ namespace AlnoRa.Compatibility
 
             // This value is used as the socket size: 26 * 0.8 = 20.8 with more than five sockets,
             // 22.4 otherwise.
-            float yPosition = (rotated ? 26f : 28f) * 0.8f;
+            float socketSize = (rotated ? 26f : 28f) * 0.8f;
             float xSpacing = rotated ? 30f : 32f;
             float yWrapOffset = rotated ? 0f : 0f;
             // Used as the top inset, so every socket sits 315 below the description's top edge.
-            float xPosition = 315f + yWrapOffset;
+            float topInset = 315f + yWrapOffset;
 
             for (int i = 0; i < 10; i++)
             {
                 RectTransform? rect = ItemSocketRects[i];
                 // Missing sockets are skipped, but positions stay indexed by i, so gaps are kept.
                 if (!rect) continue;
-                rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, xPosition, yPosition);
+                rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, topInset, socketSize);
                 // Example: six sockets are spaced 30 apart, so socket 5 starts at 10 + 150 = 160.
-                rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, 10f + (xSpacing * i), yPosition);
+                rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, 10f + (xSpacing * i), socketSize);
             }
         }
 

@@ -208,14 +208,14 @@ public static class PaginatorPatches
                 for (int i = 0; i < codes.Count; i++)
                 {
                     var ins = codes[i];
-                    if ((ins.opcode == OpCodes.Callvirt || ins.opcode == OpCodes.Call) && ins.operand is MethodInfo mi1)
+                    if ((ins.opcode == OpCodes.Callvirt || ins.opcode == OpCodes.Call) && ins.operand is MethodInfo calledMethod)
                     {
-                        if (mi1 == miSortNoArgs)
+                        if (calledMethod == miSortNoArgs)
                         {
                             ins.opcode = OpCodes.Call;
                             ins.operand = miNoopNoArgs;
                         }
-                        else if (mi1 == miSortWithComparison)
+                        else if (calledMethod == miSortWithComparison)
                         {
                             ins.opcode = OpCodes.Call;
                             ins.operand = miNoopWithComparison;
@@ -264,12 +264,12 @@ public static class PaginatorPatches
             // on.
             if (AlnoRaPlugin.configNoCostLimitRecipesToStation.IsOn())
             {
-                var player0 = Player.m_localPlayer;
-                if (player0 != null && player0.m_currentStation != null &&
-                    (ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoCraftCost) || player0.NoCostCheat()))
+                var player = Player.m_localPlayer;
+                if (player != null && player.m_currentStation != null &&
+                    (ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoCraftCost) || player.NoCostCheat()))
                 {
                     recipes.RemoveAll(recipe =>
-                        !player0.RequiredCraftingStation(recipe, 1,
+                        !player.RequiredCraftingStation(recipe, 1,
                             AlnoRaPlugin.configNoCostRespectStationLevel.IsOn()));
                 }
             }

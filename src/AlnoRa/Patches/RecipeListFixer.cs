@@ -15,7 +15,7 @@ namespace AlnoRa.Patches
         internal static Vector2 Spacing = GetInitialSpacing();
         internal static int Columns = GetInitialColumns();
         
-        internal static int PerPage = GetInitialPerPage();
+        internal static int RowsPerPage = GetInitialRowsPerPage();
         
         static Vector2 GetInitialCellSize()
         {
@@ -42,7 +42,7 @@ namespace AlnoRa.Patches
                 .Item3;
         }
         
-        static int GetInitialPerPage()
+        static int GetInitialRowsPerPage()
         {
             if (AlnoRaPlugin.VanillaLike.IsOn()) return 9;
 
@@ -81,11 +81,11 @@ namespace AlnoRa.Patches
             grid.constraintCount = Columns;
 
             // Size to content height so scrolling is correct
-            var rLrCsf = listRoot.GetComponent<ContentSizeFitter>() ?? listRoot.gameObject.AddComponent<ContentSizeFitter>();
-            rLrCsf.horizontalFit = ContentSizeFitter.FitMode.Unconstrained;
+            var listRootFitter = listRoot.GetComponent<ContentSizeFitter>() ?? listRoot.gameObject.AddComponent<ContentSizeFitter>();
+            listRootFitter.horizontalFit = ContentSizeFitter.FitMode.Unconstrained;
             // Height becomes rows × cell.y + (rows − 1) × spacing.y. Nine vanilla rows give 9×40 +
             // 8×5 = 400. The ScrollRect needs this height to know how far it can scroll.
-            rLrCsf.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+            listRootFitter.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             
             var scrollRect = viewport.GetComponent<ScrollRect>() ?? viewport.gameObject.AddComponent<ScrollRect>();
             scrollRect.viewport = viewport;

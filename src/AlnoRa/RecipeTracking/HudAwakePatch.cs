@@ -17,7 +17,7 @@ internal static class HudAwakePatch
     /// </summary>
     private static void Postfix(Hud __instance)
     {
-        GameObject trackerAsset = AlnoRaPlugin.Asset2.LoadAsset<GameObject>("AAARecipeTrackerUI");
+        GameObject trackerAsset = AlnoRaPlugin.TrackerAsset.LoadAsset<GameObject>("AAARecipeTrackerUI");
         if (trackerAsset == null) return;
         AlnoRaPlugin.RecipeTrackerUIPrefab = Object.Instantiate(trackerAsset);
 

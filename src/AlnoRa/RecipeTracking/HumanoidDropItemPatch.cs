@@ -25,15 +25,15 @@ internal static class HumanoidDropItemPatch
 
         // Only panels using the dropped item are refreshed. Items match by shared name, so all
         // qualities and variants are pooled.
-        foreach (RecipeUI allRecipeUI in RecipeTrackerUI.Instance.RecipeUIs.Where(ui => ui.Recipe.m_resources
+        foreach (RecipeUI recipeUI in RecipeTrackerUI.Instance.RecipeUIs.Where(ui => ui.Recipe.m_resources
                      .Any(r => r.m_resItem.m_itemData.m_shared.m_name == item.m_shared.m_name)))
         {
             // The count is taken from the whole inventory after the drop, so it shows what
             // remains, not the amount dropped.
-            allRecipeUI.Recipe.m_resources
+            recipeUI.Recipe.m_resources
                 .Where(r => r.m_resItem.m_itemData.m_shared.m_name == item.m_shared.m_name).ToList()
-                .ForEach(r => allRecipeUI.UpdateRequirement(r,
-                    Player.m_localPlayer.GetInventory().CountItems(item.m_shared.m_name), allRecipeUI));
+                .ForEach(r => recipeUI.UpdateRequirement(r,
+                    Player.m_localPlayer.GetInventory().CountItems(item.m_shared.m_name), recipeUI));
         }
     }
 }

@@ -29,13 +29,13 @@ internal static class InventoryAddItemPatch
         if (RecipeTrackerUI.Instance == null) return;
         // The count comes from the whole inventory after the add, so several stacks of one
         // material are summed.
-        foreach (RecipeUI allRecipeUI in RecipeTrackerUI.Instance.RecipeUIs.Where(ui => ui.Recipe.m_resources
+        foreach (RecipeUI recipeUI in RecipeTrackerUI.Instance.RecipeUIs.Where(ui => ui.Recipe.m_resources
                      .Any(r => r.m_resItem.m_itemData.m_shared.m_name == item.m_shared.m_name)))
         {
-            allRecipeUI.Recipe.m_resources
+            recipeUI.Recipe.m_resources
                 .Where(r => r.m_resItem.m_itemData.m_shared.m_name == item.m_shared.m_name).ToList()
-                .ForEach(r => allRecipeUI.UpdateRequirement(r,
-                    Player.m_localPlayer.GetInventory().CountItems(item.m_shared.m_name), allRecipeUI));
+                .ForEach(r => recipeUI.UpdateRequirement(r,
+                    Player.m_localPlayer.GetInventory().CountItems(item.m_shared.m_name), recipeUI));
         }
     }
 }

@@ -28,13 +28,13 @@ internal static class InventoryAddItemPatchDataIntIntInt
         // Items can arrive before the tracker panel exists, so nothing is refreshed then.
         if (RecipeTrackerUI.Instance == null) return;
         // Only material lines whose shared name matches the added item are recounted.
-        foreach (RecipeUI allRecipeUI in RecipeTrackerUI.Instance.RecipeUIs.Where(ui => ui.Recipe.m_resources
+        foreach (RecipeUI recipeUI in RecipeTrackerUI.Instance.RecipeUIs.Where(ui => ui.Recipe.m_resources
                      .Any(r => r.m_resItem.m_itemData.m_shared.m_name == item.m_shared.m_name)))
         {
-            allRecipeUI.Recipe.m_resources
+            recipeUI.Recipe.m_resources
                 .Where(r => r.m_resItem.m_itemData.m_shared.m_name == item.m_shared.m_name).ToList()
-                .ForEach(r => allRecipeUI.UpdateRequirement(r,
-                    Player.m_localPlayer.GetInventory().CountItems(item.m_shared.m_name), allRecipeUI));
+                .ForEach(r => recipeUI.UpdateRequirement(r,
+                    Player.m_localPlayer.GetInventory().CountItems(item.m_shared.m_name), recipeUI));
         }
     }
 }

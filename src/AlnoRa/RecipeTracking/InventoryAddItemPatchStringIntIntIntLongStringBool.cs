@@ -28,15 +28,15 @@ internal static class InventoryAddItemPatchStringIntIntIntLongStringBool
         // C# lambdas cannot capture a ref parameter, so the result is copied into a local first.
         ItemDrop.ItemData result = __result;
         if (RecipeTrackerUI.Instance == null) return;
-        foreach (RecipeUI allRecipeUI in RecipeTrackerUI.Instance.RecipeUIs.Where(ui => ui.Recipe.m_resources
+        foreach (RecipeUI recipeUI in RecipeTrackerUI.Instance.RecipeUIs.Where(ui => ui.Recipe.m_resources
                      .Any(r => r.m_resItem.m_itemData.m_shared.m_name == result.m_shared.m_name)))
         {
             // The recount uses the created item's shared name, not the prefab name passed in.
-            allRecipeUI.Recipe.m_resources.Where(r => r.m_resItem.m_itemData.m_shared.m_name ==
+            recipeUI.Recipe.m_resources.Where(r => r.m_resItem.m_itemData.m_shared.m_name ==
                                                       result
                                                           .m_shared.m_name).ToList().ForEach(r =>
-                allRecipeUI.UpdateRequirement(r,
-                    Player.m_localPlayer.GetInventory().CountItems(result.m_shared.m_name), allRecipeUI));
+                recipeUI.UpdateRequirement(r,
+                    Player.m_localPlayer.GetInventory().CountItems(result.m_shared.m_name), recipeUI));
         }
     }
 }

@@ -61,13 +61,13 @@ public class RecipeUI : MonoBehaviour
                                   ">" + Localization.instance.Localize(Recipe.m_item.m_itemData.m_shared.m_name) +
                                   recipeMultiplier + "</color>";
         // An unknown requirement still refreshes the header but changes no material line.
-        if (!RequirementTexts.TryGetValue(requirement, out TextMeshProUGUI texts)) return;
-        texts.fontSizeMin = AlnoRaPlugin.RecipeTrackerReqNameMin.Value;
-        texts.fontSizeMax = AlnoRaPlugin.RecipeTrackerReqNameMax.Value;
+        if (!RequirementTexts.TryGetValue(requirement, out TextMeshProUGUI requirementText)) return;
+        requirementText.fontSizeMin = AlnoRaPlugin.RecipeTrackerReqNameMin.Value;
+        requirementText.fontSizeMax = AlnoRaPlugin.RecipeTrackerReqNameMax.Value;
         // The target scales with the multiplier: needing 5 at x3 means 15, and carrying 15 or more
         // counts as complete.
         bool enoughResources = currentAmount >= requirement.m_amount * recipeUI.RecipeMultiplier;
-        texts.text = enoughResources
+        requirementText.text = enoughResources
             ? $"<color=#{ColorUtility.ToHtmlStringRGBA(AlnoRaPlugin.RecipeNameColorComplete.Value)}>{Localization.instance.Localize(requirement.m_resItem.m_itemData.m_shared.m_name)}</color> <color=#{ColorUtility.ToHtmlStringRGBA(AlnoRaPlugin.RecipeCompleteColor.Value)}>({currentAmount}/{requirement.m_amount * recipeUI.RecipeMultiplier})</color>"
             : $"<color=#{ColorUtility.ToHtmlStringRGBA(AlnoRaPlugin.RecipeNameColorInComplete.Value)}>{Localization.instance.Localize(requirement.m_resItem.m_itemData.m_shared.m_name)}</color> <color=#{ColorUtility.ToHtmlStringRGBA(AlnoRaPlugin.RecipeIncompleteLeftColor.Value)}>({currentAmount}/</color><color=#{ColorUtility.ToHtmlStringRGBA(AlnoRaPlugin.RecipeIncompleteRightColor.Value)}>{requirement.m_amount * recipeUI.RecipeMultiplier})</color>";
     }

@@ -27,7 +27,7 @@ public static class Utilities
     /// <summary>
     /// Recipes on one page: the grid's columns times its rows per page.
     /// </summary>
-    public static int GetPerPage() => RecipeListFixer.Columns * RecipeListFixer.PerPage;
+    public static int GetPerPage() => RecipeListFixer.Columns * RecipeListFixer.RowsPerPage;
 
     /// <summary>
     /// Page count of the last listed recipes; an empty list still has one page.

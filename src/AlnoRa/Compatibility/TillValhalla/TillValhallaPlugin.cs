@@ -13,13 +13,13 @@ namespace AlnoRa.Compatibility.TillValhalla
         private static Type? ClassType()
         {
             // Logs an error on every call while the type is missing.
-            Type? C = Type.GetType("TillValhalla.Configurations.Sections.CraftingStationConfiguration, TillValhalla");
+            Type? type = Type.GetType("TillValhalla.Configurations.Sections.CraftingStationConfiguration, TillValhalla");
 
-            if (C == null)
+            if (type == null)
             {
                 AlnoRaPlugin.AntiArthriticCraftingLogger.LogError("TillValhallaPlugin.ClassType() failed to find type");
             }
-            return C;
+            return type;
         }
 
         public static bool IsLoaded()

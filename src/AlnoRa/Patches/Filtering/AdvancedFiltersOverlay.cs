@@ -317,13 +317,13 @@ public static class AdvancedFiltersOverlay
         _topBarRT.pivot = new Vector2(0.5f, 1f);
         _topBarRT.sizeDelta = new Vector2(0f, TopBarH);
 
-        HorizontalLayoutGroup hlgB = go.GetComponent<HorizontalLayoutGroup>();
-        hlgB.childControlWidth = true;
-        hlgB.childControlHeight = true;
-        hlgB.childForceExpandWidth = true;
-        hlgB.childForceExpandHeight = false;
-        hlgB.spacing = 6f;
-        hlgB.padding = new RectOffset(8, 8, 4, 4);
+        HorizontalLayoutGroup topBarLayout = go.GetComponent<HorizontalLayoutGroup>();
+        topBarLayout.childControlWidth = true;
+        topBarLayout.childControlHeight = true;
+        topBarLayout.childForceExpandWidth = true;
+        topBarLayout.childForceExpandHeight = false;
+        topBarLayout.spacing = 6f;
+        topBarLayout.padding = new RectOffset(8, 8, 4, 4);
 
         // Bottom inset becomes TopBarH + Pad = 42. _columnsRT must already exist when this runs.
         _columnsRT.offsetMin = new Vector2(_columnsRT.offsetMin.x, TopBarH + Pad);
