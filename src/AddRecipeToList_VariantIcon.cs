@@ -1,7 +1,6 @@
 using AlnoRa;
 using AlnoRa.Utilities;
 using HarmonyLib;
-using Jewelcrafting;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

@@ -51,13 +51,11 @@ namespace AlnoRa.Compatibility
             // Keep rotated grid for 6+ sockets
             bool rotated = count > 5;
 
-            // This value is used as the socket size: 26 * 0.8 = 20.8 with more than five sockets,
-            // 22.4 otherwise.
+            // 26 * 0.8 = 20.8 with more than five sockets, 22.4 otherwise.
             float socketSize = (rotated ? 26f : 28f) * 0.8f;
             float xSpacing = rotated ? 30f : 32f;
-            float yWrapOffset = rotated ? 0f : 0f;
-            // Used as the top inset, so every socket sits 315 below the description's top edge.
-            float topInset = 315f + yWrapOffset;
+            // Every socket sits 315 below the description's top edge.
+            float topInset = 315f;
 
             for (int i = 0; i < 10; i++)
             {

@@ -13,7 +13,7 @@ internal static class HudAwakePatchAddTutOverlay
     /// </summary>
     internal static void Postfix(Hud __instance)
     {
-        var tutOverlay = UnityEngine.GameObject.Find(nameof(TutorialOverlay))?.gameObject;
+        var tutOverlay = UnityEngine.GameObject.Find(nameof(TutorialOverlay));
         if (tutOverlay != null) return;
         
         var overGui = new UnityEngine.GameObject(nameof(TutorialOverlay));

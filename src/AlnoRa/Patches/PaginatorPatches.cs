@@ -163,10 +163,8 @@ public static class PaginatorPatches
             if (loopInitPatternIdx >= 0 && baseMarkInsertIdx >= 0)
             {
                 var lblSkip = il.DefineLabel();
-                var placeholder = codes[baseMarkInsertIdx];
-                // placeholder and codes[baseMarkInsertIdx] are the same object, so this makes sure
-                // the labels list exists before Add.
-                placeholder.labels ??= new List<Label>();
+                // Makes sure the labels list exists before Add.
+                codes[baseMarkInsertIdx].labels ??= new List<Label>();
                 codes[baseMarkInsertIdx].labels.Add(lblSkip);
                 // The guard jumps from the loop start straight to the resize call whenever
                 // InCraftTab() is true, so in the craft tab vanilla never positions the rows and
@@ -182,7 +180,7 @@ public static class PaginatorPatches
                 codes.InsertRange(loopInitPatternIdx, guard);
             }
 
-            // 2) уничтожить сортировку списка recipes: List<RecipeDataPair>.Sort(...)
+            // уничтожить сортировку списка recipes: List<RecipeDataPair>.Sort(...)
             var recipePairType = AccessTools.Inner(typeof(InventoryGui), "RecipeDataPair");
             if (recipePairType != null)
             {
@@ -336,17 +334,11 @@ public static class PaginatorPatches
                 Recipe = m.R,
                 CanCraft = m.Can
             }).ToList();
-            
-                FilterManager.Apply(ref paginatedPairs);
-                
-                AdvancedFiltersOverlay.Apply(ref paginatedPairs);
 
-                var allowed = new HashSet<Recipe>(paginatedPairs.Select(p => p.Recipe));
-                recipes = pairs.Where(m => allowed.Contains(m.R)).Select(m => m.R).ToList();
+            FilterManager.Apply(ref paginatedPairs);
+            AdvancedFiltersOverlay.Apply(ref paginatedPairs);
+            recipes = paginatedPairs.Select(p => p.Recipe).ToList();
 
-                recipes = paginatedPairs.Select(p => p.Recipe).ToList();
-            
-            
             // A leading "@" keeps recipes whose drop prefab was loaded by an assembly whose name
             // contains the rest of the text. "@" on its own keeps every recipe with a known
             // assembly. Recipes without a drop prefab or a known assembly are dropped.

@@ -1,7 +1,6 @@
 using AlnoRa.Handlers;
 using AlnoRa.RecipeTracking.Favoriting;
 using HarmonyLib;
-using Jewelcrafting;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -403,7 +402,7 @@ public static class AdvancedFiltersOverlay
     }
     private static void BuildHeaderButtons(InventoryGui gui)
     {
-        Button btn = MakeSideButton(gui, "$aaa_reset_button", new Action(() =>
+        MakeSideButton(gui, "$aaa_reset_button", () =>
         {
             foreach (var (key, _) in _defs)
                 _sel[key] = 0;
@@ -411,11 +410,11 @@ public static class AdvancedFiltersOverlay
             RefreshHeaderLabels();
             PaginatorPatches.CraftingWindowPage = 1;
             InventoryGui.instance.UpdateCraftingPanel(false);
-        }));
+        });
 
         // Confirm goes through the advanced-filters button's own click handler, so whatever that
         // button does on close runs too.
-        Button btnConfirm = MakeSideButton(gui, "$aaa_confirm_button", new Action(HideAfterConfirm));
+        MakeSideButton(gui, "$aaa_confirm_button", HideAfterConfirm);
     }
     private static void CloseAllDropdowns()
     {
