@@ -37,12 +37,10 @@ public static class AAACraft
 
     public static int CountAtHand(Player player, string sharedName)
     {
-        // WelteraCraftyBoxes counts the inventory and its containers itself; -1 means it cannot.
-        if (WelteraCraftyBoxes.AcbAssembly != null)
-        {
-            int total = WelteraCraftyBoxes.GetTotal(sharedName);
-            if (total >= 0) return total;
-        }
+        // WelteraCraftyBoxes counts the inventory and its containers itself; -1 means it cannot,
+        // also when it is not loaded.
+        int total = WelteraCraftyBoxes.GetTotal(sharedName);
+        if (total >= 0) return total;
         return player.GetInventory().CountItems(sharedName) +
                NearbyContainers(player).Where(c => c).Sum(c => c.GetInventory().CountItems(sharedName));
     }
